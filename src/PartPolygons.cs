@@ -1,0 +1,80 @@
+using ClipperLib;
+using System.Collections.Generic;
+using Tekla.Structures.Geometry3d;
+using Tekla.Structures.Model;
+using Tekla.Structures.Model.UI;
+using Tekla.Structures.Solid;
+
+namespace BrineTia
+{
+    /// <summary>
+    /// Plan polygons of one part in the current work plane. Outers is the union of upward-facing
+    /// faces, and Holes is the set of through-cuts. IntersectHoles and AddHoles are filled later by
+    /// AreaInsulation.
+    /// </summary>
+    class PartPolygons
+    {
+        internal List<List<IntPoint>> Outers
+        {
+            get;
+            set;
+        }
+        internal List<List<IntPoint>> Holes
+        {
+            get;
+            set;
+        }
+        internal List<List<IntPoint>> IntersectHoles
+        {
+            get;
+            set;
+        }
+        internal List<List<IntPoint>> AddHoles
+        {
+            get;
+            set;
+        }
+
+        internal PartPolygons(Part part)
+        {
+            Outers = new List<List<IntPoint>>();
+            Holes = new List<List<IntPoint>>();
+            IntersectHoles = new List<List<IntPoint>>();
+            AddHoles = new List<List<IntPoint>>();
+
+            Process(part);
+        }
+
+        void Process(Part part)
+        {
+            FaceEnumerator faceEnumerator = part.GetSolid(Solid.SolidCreationTypeEnum.RAW).GetFaceEnumerator();
+            List<List<IntPoint>> faseTop = new List<List<IntPoint>>();
+            while (faceEnumerator.MoveNext())
+            {
+                // Only faces with a positive Z normal are used, so vertical faces and bottom faces
+                // give no outline.
+                if (faceEnumerator.Current.Normal.Z > 0)
+                {
+                    List<IntPoint> polygon = new List<IntPoint>();
+                    LoopEnumerator loopEnumerator = faceEnumerator.Current.GetLoopEnumerator();
+                    // All loops of a face, inner loops included, are joined into one path. A face
+                    // with an opening then becomes one path that runs through both loops.
+                    while (loopEnumerator.MoveNext())
+                    {
+                        VertexEnumerator vertexEnumerator = loopEnumerator.Current.GetVertexEnumerator();
+                        while (vertexEnumerator.MoveNext())
+                        {
+                            polygon.Add(new IntPoint(vertexEnumerator.Current.X, vertexEnumerator.Current.Y));
+                        }
+                    }
+                    faseTop.Add(polygon);
+                }
+            }
+
+            // The union merges the top faces at different levels into a single plan outline.
+            Outers = faseTop.Unity();
+            Holes = part.GetCuts();
+        }
+    }
+
+}
