@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Tekla.Structures.CustomPropertyPlugin;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
-using Tekla.Structures.Model.UI;
 using Tekla.Structures.Solid;
 using Point = Tekla.Structures.Geometry3d.Point;
 
