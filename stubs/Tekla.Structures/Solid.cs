@@ -55,6 +55,8 @@ namespace Tekla.Structures.Model
                 double[] next = part.Contour[(i + 1) % count];
                 winding += current[0] * next[1] - current[1] * next[0];
             }
+            // Right of the edge is outside for a counter-clockwise contour.
+            double sign = Math.Sign(winding);
             for (int i = 0; i < count; i++)
             {
                 double[] current = part.Contour[i];
@@ -64,8 +66,6 @@ namespace Tekla.Structures.Model
                     Map(current[0], current[1], part.Bottom), Map(next[0], next[1], part.Bottom),
                     Map(next[0], next[1], part.Top), Map(current[0], current[1], part.Top)
                 };
-                // Right of the edge is outside for a counter-clockwise contour.
-                double sign = Math.Sign(winding);
                 Vector normal = new Vector(sign * (next[1] - current[1]), sign * (current[0] - next[0]), 0).Unit();
                 faces.Add(new Face(loop, Direction(normal.X, normal.Y, normal.Z)));
             }
