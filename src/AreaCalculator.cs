@@ -216,7 +216,10 @@ namespace BrineTia
             {
                 List<List<IntPoint>> intersection = intersectionExtraHoles.Intersection(intersectionHoles);
                 if (intersection.Count > 0)
+                {
+                    part_ins.IntersectHoles.AddRange(intersection);
                     part_ins.AddHoles.AddRange(intersection.Difference(part_ins.Holes));
+                }
             }
 
             // Union merges overlapping pieces so that GetArea does not count them twice.
@@ -226,8 +229,8 @@ namespace BrineTia
             List<List<IntPoint>> addHoles = new List<List<IntPoint>>();
             foreach (PartPolygons part_ins in partPolygonsInsulation)
             {
-                // IntersectHoles of an insulation part is only filled for concrete parts, so for
-                // insulation it is empty here.
+                // IntersectHoles of an insulation part is the outline part inside the common
+                // concrete holes, removed here; AddHoles is what of it lies outside its own cuts.
                 if (part_ins.IntersectHoles.Count > 0)
                     removeHoles.AddRange(part_ins.IntersectHoles);
                 if (part_ins.AddHoles.Count > 0)
