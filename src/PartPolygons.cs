@@ -54,19 +54,19 @@ namespace BrineTia
                 // give no outline.
                 if (faceEnumerator.Current.Normal.Z > 0)
                 {
-                    List<IntPoint> polygon = new List<IntPoint>();
                     LoopEnumerator loopEnumerator = faceEnumerator.Current.GetLoopEnumerator();
-                    // All loops of a face, inner loops included, are joined into one path. A face
-                    // with an opening then becomes one path that runs through both loops.
+                    // Each loop of a face is its own path, so the union leaves an inner loop, such
+                    // as an opening, out of the outline.
                     while (loopEnumerator.MoveNext())
                     {
+                        List<IntPoint> polygon = new List<IntPoint>();
                         VertexEnumerator vertexEnumerator = loopEnumerator.Current.GetVertexEnumerator();
                         while (vertexEnumerator.MoveNext())
                         {
                             polygon.Add(new IntPoint(vertexEnumerator.Current.X, vertexEnumerator.Current.Y));
                         }
+                        faseTop.Add(polygon);
                     }
-                    faseTop.Add(polygon);
                 }
             }
 
