@@ -174,12 +174,12 @@ namespace BrineTia
 
             foreach (PartPolygons part_poly in partPolygonsConcrete)
             {
-                union = part_poly.Outers.Unity(union);
+                union = part_poly.Outers.Union(union);
             }
 
             foreach (PartPolygons part_poly in partPolygonsInsulation)
             {
-                unionInsulation = part_poly.Outers.Unity(unionInsulation);
+                unionInsulation = part_poly.Outers.Union(unionInsulation);
             }
 
             foreach (PartPolygons part_poly in partPolygonsConcrete)
@@ -223,7 +223,7 @@ namespace BrineTia
             }
 
             // Union merges overlapping pieces so that GetArea does not count them twice.
-            intersectionExtraHoles = intersectionExtraHoles.Unity();
+            intersectionExtraHoles = intersectionExtraHoles.Union();
 
             List<List<IntPoint>> removeHoles = new List<List<IntPoint>>();
             List<List<IntPoint>> addHoles = new List<List<IntPoint>>();
@@ -236,8 +236,8 @@ namespace BrineTia
                 if (part_ins.AddHoles.Count > 0)
                     addHoles.AddRange(part_ins.AddHoles);
             }
-            removeHoles = removeHoles.Unity();
-            addHoles = addHoles.Unity();
+            removeHoles = removeHoles.Union();
+            addHoles = addHoles.Union();
 
             wph.SetCurrentTransformationPlane(oldTp);
             // The work plane is restored before returning.
@@ -318,7 +318,7 @@ namespace BrineTia
         /// With extra left null this merges the paths of one set, which dissolves overlaps and
         /// self-overlap.
         /// </summary>
-        public static List<List<IntPoint>> Unity(this List<List<IntPoint>> result, List<List<IntPoint>> extra = null)
+        public static List<List<IntPoint>> Union(this List<List<IntPoint>> result, List<List<IntPoint>> extra = null)
         {
             Clipper clipper = new Clipper();
             List<List<IntPoint>> solution = new List<List<IntPoint>>();

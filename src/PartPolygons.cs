@@ -71,7 +71,7 @@ namespace BrineTia
             }
 
             // The union merges the top faces at different levels into a single plan outline.
-            Outers = faseTop.Unity();
+            Outers = faseTop.Union();
             Holes = part.GetCuts();
         }
     }
