@@ -47,7 +47,7 @@ namespace BrineTia
         void Process(Part part)
         {
             FaceEnumerator faceEnumerator = part.GetSolid(Solid.SolidCreationTypeEnum.RAW).GetFaceEnumerator();
-            List<List<IntPoint>> faseTop = new List<List<IntPoint>>();
+            List<List<IntPoint>> topFaces = new List<List<IntPoint>>();
             while (faceEnumerator.MoveNext())
             {
                 // Only faces with a positive Z normal are used, so vertical faces and bottom faces
@@ -65,13 +65,13 @@ namespace BrineTia
                         {
                             polygon.Add(new IntPoint(vertexEnumerator.Current.X, vertexEnumerator.Current.Y));
                         }
-                        faseTop.Add(polygon);
+                        topFaces.Add(polygon);
                     }
                 }
             }
 
             // The union merges the top faces at different levels into a single plan outline.
-            Outers = faseTop.Union();
+            Outers = topFaces.Union();
             Holes = part.GetCuts();
         }
     }
