@@ -350,11 +350,11 @@ namespace BrineTia
         private static void GetParts(this Assembly assembly, List<Part> parts)
         {
             parts.Add(assembly.GetMainPart() as Part);
-            foreach (ModelObject mainObject in assembly.GetSecondaries())
-	        {
-		        if (mainObject is Part)
-                    parts.Add(mainObject as Part);
-	        }
+            foreach (ModelObject secondaryObject in assembly.GetSecondaries())
+            {
+                if (secondaryObject is Part)
+                    parts.Add(secondaryObject as Part);
+            }
             foreach (ModelObject subObject in assembly.GetSubAssemblies())
             {
                 GetParts(subObject as Assembly, parts);
