@@ -14,7 +14,7 @@ namespace BrineTia
     /// rounding, and -1 is passed through for non-assemblies.
     /// </summary>
     [Export(typeof(ICustomPropertyPlugin))]
-    [ExportMetadata("CustomProperty", ("CUSTOM.SELDERIO_INSULATION_AREA"))]
+    [ExportMetadata("CustomProperty", "CUSTOM.SELDERIO_INSULATION_AREA")]
     public class BrineTia : ICustomPropertyPlugin
     {
 
@@ -40,7 +40,7 @@ namespace BrineTia
     /// Report property CUSTOM.SELDERIO_LENGTH, the local X extent including insulation.
     /// </summary>
     [Export(typeof(ICustomPropertyPlugin))]
-    [ExportMetadata("CustomProperty", ("CUSTOM.SELDERIO_LENGTH"))]
+    [ExportMetadata("CustomProperty", "CUSTOM.SELDERIO_LENGTH")]
     public class SeldeRioLength : ICustomPropertyPlugin
     {
 
@@ -64,7 +64,7 @@ namespace BrineTia
     /// Report property CUSTOM.SELDERIO_HEIGHT, the local Y extent including insulation.
     /// </summary>
     [Export(typeof(ICustomPropertyPlugin))]
-    [ExportMetadata("CustomProperty", ("CUSTOM.SELDERIO_HEIGHT"))]
+    [ExportMetadata("CustomProperty", "CUSTOM.SELDERIO_HEIGHT")]
     public class SeldeRioHeight : ICustomPropertyPlugin
     {
 
