@@ -376,24 +376,24 @@ namespace BrineTia
             List<List<IntPoint>> result = new List<List<IntPoint>>();
 
             ModelObjectEnumerator booleans = part.GetBooleans();
-            Solid solidCurBool = part.GetSolid(Solid.SolidCreationTypeEnum.NORMAL);
+            Solid solidPart = part.GetSolid(Solid.SolidCreationTypeEnum.NORMAL);
 
             // The 1-unit inset keeps the slicing planes off the faces themselves, where the
             // sections could be degenerate.
-            Point minPoint = solidCurBool.MinimumPoint + new Point(0, 0, 1);
-            Point maxPoint = solidCurBool.MaximumPoint + new Point(0, 0, -1);
+            Point minPoint = solidPart.MinimumPoint + new Point(0, 0, 1);
+            Point maxPoint = solidPart.MaximumPoint + new Point(0, 0, -1);
 
             while (booleans.MoveNext())
             {
                 if (booleans.Current is BooleanPart)
                 {
-                    Solid solidCur = (booleans.Current as BooleanPart).OperativePart.GetSolid(Solid.SolidCreationTypeEnum.RAW);
+                    Solid solidCut = (booleans.Current as BooleanPart).OperativePart.GetSolid(Solid.SolidCreationTypeEnum.RAW);
 
                     IEnumerator faceEnumeratorMax;
                     IEnumerator faceEnumeratorMin;
 
-                    faceEnumeratorMax = solidCur.IntersectAllFaces(maxPoint, (maxPoint + new Vector(100, 0, 0)), (maxPoint + new Vector(0, 100, 0)));
-                    faceEnumeratorMin = solidCur.IntersectAllFaces(minPoint, (minPoint + new Vector(100, 0, 0)), (minPoint + new Vector(0, 100, 0)));
+                    faceEnumeratorMax = solidCut.IntersectAllFaces(maxPoint, (maxPoint + new Vector(100, 0, 0)), (maxPoint + new Vector(0, 100, 0)));
+                    faceEnumeratorMin = solidCut.IntersectAllFaces(minPoint, (minPoint + new Vector(100, 0, 0)), (minPoint + new Vector(0, 100, 0)));
 
                     List<List<IntPoint>> pathsMax = new List<List<IntPoint>>();
                     List<List<IntPoint>> pathsMin = new List<List<IntPoint>>();
